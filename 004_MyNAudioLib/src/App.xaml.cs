@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace MyNAudioLib;
+
+public partial class App : Application
+{
+}
