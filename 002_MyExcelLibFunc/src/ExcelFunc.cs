@@ -47,9 +47,9 @@ namespace MyExcelLib.Func
             {
                 num = Math.DivRem(num, 26, out var remainder);
                 // A remainder of 0 stands for "Z". For 26, DivRem gives 1 remainder 0, which would
-                // leave 1 and emit a stray "A". Reading it as 26 makes the loop's remaining value
-                // 0 after this step, so the result is "Z".
-                remainder = remainder == 0 ? 26 : remainder;
+                // leave 1 and emit a stray "A". Reading it as 26 and taking that 26 back from the
+                // quotient leaves 0, so the result is "Z".
+                if (remainder == 0) { remainder = 26; num--; }
                 ret.Insert(0, (char)('A' + remainder - 1));
             }
             return new string(ret.ToArray());

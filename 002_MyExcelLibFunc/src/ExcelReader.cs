@@ -326,7 +326,7 @@ namespace MyExcelLib.Func
                 {
                     // An existing workbook must already contain sheetName, or Worksheet throws and
                     // the method returns false.
-                    book = new XLWorkbook(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+                    book = new XLWorkbook(path);
                 }
                 else
                 {
