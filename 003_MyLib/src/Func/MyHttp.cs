@@ -16,7 +16,7 @@ namespace MyLib.Func
         public static async Task<HttpResponseMessage> Request(HttpMethod method, string url, List<(string, string)> headers, string body, string mediaType, Encoding encoding)
         {
             var req = new HttpRequestMessage(method, url);
-            foreach (var (name, val) in headers ?? new List<(string, string)>())
+            foreach (var (name, val) in headers)
             {
                 if (string.IsNullOrEmpty(name)) continue;
                 req.Headers.TryAddWithoutValidation(name, val);
