@@ -12,7 +12,7 @@ namespace Tests
         private static readonly string CachePath = Path.Combine(ConstaData.ConfigDir, "config.cache.tsv");
         private static readonly string OverridePath = Path.Combine(ConstaData.ConfigDir, "rate_override.tsv");
         private const string NotepadPath = @"C:\Windows\NOTEPAD.EXE";
-        private const string BothRows = "notepad|保存|ほぞん|0.8|^s|file|12 / |コピー|こぴー|0.6|^c||0";
+        private const string NotepadRow = "notepad|保存|ほぞん|0.8|^s|file|12";
 
         public ConfigMasterTests() => Dispose();
 
@@ -55,7 +55,8 @@ namespace Tests
 
             var config = new ConfigMaster();
             Assert.True(config.Load(xlsx, silent: true));
-            Assert.Equal(BothRows, Show(config.GetTheAppConfig(NotepadPath)));
+            Assert.Equal(NotepadRow, Show(config.GetTheAppConfig(NotepadPath)));
+            Assert.Equal("|コピー|こぴー|0.6|^c||0", Show(config.GetTheAppConfig("")));
             Assert.True(File.Exists(CachePath));
 
             // Unchanged book: the (edited) cache is what loads.
@@ -65,7 +66,7 @@ namespace Tests
 
             File.SetLastWriteTimeUtc(xlsx, DateTime.UtcNow.AddMinutes(1));
             Assert.True(config.Load(xlsx, silent: true));
-            Assert.Equal(BothRows, Show(config.GetTheAppConfig(NotepadPath)));
+            Assert.Equal(NotepadRow, Show(config.GetTheAppConfig(NotepadPath)));
         }
 
         [Fact]
@@ -79,8 +80,10 @@ namespace Tests
             var config = new ConfigMaster();
 
             Assert.True(config.Load(tsv, silent: true));
-            Assert.Equal(BothRows, Show(config.GetTheAppConfig(NotepadPath)));
+            Assert.Equal(NotepadRow, Show(config.GetTheAppConfig(NotepadPath)));
+            // The common rows only when the app has none of its own, and for the common palette ("").
             Assert.Equal("|コピー|こぴー|0.6|^c||0", Show(config.GetTheAppConfig(@"C:\Program Files\other.exe")));
+            Assert.Equal("|コピー|こぴー|0.6|^c||0", Show(config.GetTheAppConfig("")));
             Assert.Null(config.GetTheAppConfig(null!));
         }
 

@@ -356,7 +356,7 @@ namespace MikeShorcut.Class
         {
             if (appFullPath == null) { return null; }
             //対象アプリの定義を取り出す
-            var items = _ConfigData.Where(x => appFullPath.ToUpper().Contains(x.ProcessKey.ToUpper())).ToList();
+            var items = _ConfigData.Where(x => !string.IsNullOrEmpty(x.ProcessKey) && appFullPath.ToUpper().Contains(x.ProcessKey.ToUpper())).ToList();
             if (items.Count == 0)
             {
                 //対象アプリなしだとProcessKeyが空の共通定義を使う

@@ -62,7 +62,7 @@ namespace MikeShorcut.View
                 addBtn.FontSize = 12;
                 addBtn.Click += Btn_Click;
                 // 位置指定(十の位=行、一の位=列)
-                if (10 <= data.PosNo)
+                if (0 < data.PosNo)
                 {
                     Grid.SetRow(addBtn, data.PosNo / 10);
                     Grid.SetColumn(addBtn, data.PosNo % 10);
