@@ -67,6 +67,8 @@ namespace Tests
             Assert.Equal(new[] { "x", "", "y" }, Rows(ExcelReader.ReadToEndKeyStr(path, "k", "A1", "A1", ("A", "END"), isOmitEmptyRow: false)));
             Assert.Equal(new[] { "x" }, Rows(ExcelReader.ReadToEndKeyStr(path, "k", "A1", "A1", ("A", "END"), emptyBreakRowNum: 1)));
             Assert.Equal(new[] { "y", "END", "z" }, Rows(ExcelReader.ReadToEndKeyStr(path, "k", "A3", "A1", ("A", "none"), emptyBreakRowNum: 2)));
+            // A range from column B finds the marker in column B.
+            Assert.Equal(new[] { "b1" }, Rows(ExcelReader.ReadToEndKeyStr(path, "s", "B1", "B1", ("B", "b2"))));
         }
 
         [Fact]
@@ -89,29 +91,30 @@ namespace Tests
             using (var book = new XLWorkbook())
             {
                 var s = book.AddWorksheet("L");
-                s.Cell("A1").Value = "a";
-                s.Cell("A2").Value = "input";
-                s.Cell("A2").Style.Fill.BackgroundColor = XLColor.FromTheme(XLThemeColor.Accent1, 0.7999816888943144);
-                s.Cell("A3").Value = "END";
-                s.Cell("A4").Value = "after";
-                s.Range("A1:A4").Style.Protection.Locked = false;
+                s.Cell("B1").Value = "a";
+                s.Cell("B2").Value = "input";
+                s.Cell("B2").Style.Fill.BackgroundColor = XLColor.FromTheme(XLThemeColor.Accent1, 0.7999816888943144);
+                s.Cell("B3").Value = "END";
+                s.Cell("B4").Value = "after";
+                s.Range("B1:B4").Style.Protection.Locked = false;
                 book.SaveAs(path);
             }
 
-            ExcelReader.LockCell(path, "L", "A1", "A1", ("A", "END"));
+            // The range starts at column B, where the marker is.
+            ExcelReader.LockCell(path, "L", "B1", "B1", ("B", "END"));
             using (var book = new XLWorkbook(path))
             {
                 var s = book.Worksheet("L");
                 Assert.True(s.IsProtected);
-                Assert.Equal(new[] { true, false, true, false }, Enumerable.Range(1, 4).Select(r => s.Cell(r, 1).Style.Protection.Locked));
+                Assert.Equal(new[] { true, false, true, false }, Enumerable.Range(1, 4).Select(r => s.Cell(r, 2).Style.Protection.Locked));
             }
 
-            ExcelReader.AllUnLockCell(path, "L", "A1", "A1", ("A", "END"));
+            ExcelReader.AllUnLockCell(path, "L", "B1", "B1", ("B", "END"));
             using (var book = new XLWorkbook(path))
             {
                 var s = book.Worksheet("L");
                 Assert.False(s.IsProtected);
-                Assert.All(Enumerable.Range(1, 3), r => Assert.False(s.Cell(r, 1).Style.Protection.Locked));
+                Assert.All(Enumerable.Range(1, 3), r => Assert.False(s.Cell(r, 2).Style.Protection.Locked));
             }
         }
 
@@ -123,7 +126,8 @@ namespace Tests
 
             using (var writer = new ExcelWriter(path))
             {
-                writer.Write("s", "C1", "new");
+                Assert.True(writer.Write("s", "C1", "new"));
+                Assert.False(writer.Write("none", "C1", "lost"));
                 Assert.True(writer.ChangeSheetName("s", "t"));
                 Assert.False(writer.ChangeSheetName("t", "k"));
                 Assert.True(writer.ChangeSheetName("none", "u"));

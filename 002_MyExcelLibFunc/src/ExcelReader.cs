@@ -132,7 +132,7 @@ namespace MyExcelLib.Func
                                 
                             }
                             //endの書式守る奴ら
-                            else if ((0 < endNum && endNum <= iRow) //end設定してたら
+                            if ((0 < endNum && endNum <= iRow) //end設定してたら
                                 ||
                                 (endNum < 0 && blankConfig != null && blankConfig.Value.Item2 <= blankCount)) //end指定してなくてblank判定のconfigあったら(endrowd = -1)
                             {
@@ -225,9 +225,7 @@ namespace MyExcelLib.Func
 
             try
             {
-                // endConfig.Item1 is an absolute column letter, but it is used as an index into
-                // the row list, which starts at startColVal. The two agree only when the range
-                // starts at column A.
+                // endConfig.Item1 is an absolute column letter; the row list starts at startColVal.
                 var endTargetColValInt = ExcelFunc.ConvertInt(endConfig.Item1);
 
 
@@ -279,7 +277,7 @@ namespace MyExcelLib.Func
                             {
                                 // The marker row itself is never added, and the check runs only on
                                 // rows that survive the omit filter.
-                                if (row[endTargetColValInt - 1] == endConfig.Item2)
+                                if (row[endTargetColValInt - startColVal] == endConfig.Item2)
                                     break;
                                 ret.Add(row);
                             }
@@ -374,7 +372,7 @@ namespace MyExcelLib.Func
             return ret;
         }
 
-        public static void LockCell(
+        public static bool LockCell(
             string path,
             string sheetName,
             string startStr,
@@ -384,6 +382,7 @@ namespace MyExcelLib.Func
         {
             var dataTable = new List<List<string>>();
             var _logCnt = 0;
+            var ret = false;
             try
             {
                 //tryはいる
@@ -391,17 +390,19 @@ namespace MyExcelLib.Func
                 // The counter starts at 0 on each call, so LockCellMain always runs exactly once.
                 if (_logCnt <= 2)
                     LockCellMain();
+                ret = true;
             }
             catch (DocumentFormat.OpenXml.Packaging.OpenXmlPackageException ex)
             {
-                // Exceptions are swallowed, so a failure leaves the file unchanged and the caller
-                // is not told.
+                // Exceptions are swallowed, so a failure leaves the file unchanged and false is
+                // returned.
                 ex.ToString().Contains("Invalid Hyperlink");
             }
             catch (Exception ex)
             {
                 ex.ToString();
             }
+            return ret;
 
 
             void LockCellMain()
@@ -457,9 +458,9 @@ namespace MyExcelLib.Func
 
                             }
                             // The stop check runs after the whole row is processed, so the marker
-                            // row's cells are locked too. As in ReadToEndKeyStr, the index assumes
-                            // the range starts at column A.
-                            if (row[tableEndColVal - 1] == endConfig.Item2)
+                            // row's cells are locked too. As in ReadToEndKeyStr, the row list starts
+                            // at startColVal.
+                            if (row[tableEndColVal - startColVal] == endConfig.Item2)
                                 break;
                             emptyRows = isEmptyRows ? emptyRows + 1 : 0;
 
@@ -480,9 +481,10 @@ namespace MyExcelLib.Func
 
         }
 
-        public static void AllUnLockCell(string path, string sheetName, string startStr, string endStr, (string, string) endConfig)
+        public static bool AllUnLockCell(string path, string sheetName, string startStr, string endStr, (string, string) endConfig)
         {
             var dataTable = new List<List<string>>();
+            var ret = false;
             try
             {
 
@@ -523,7 +525,7 @@ namespace MyExcelLib.Func
                                 sheet.Cell(iRow, iCol).Style.Protection.SetLocked(false);
                             }
 
-                            if (row[tableEndColVal - 1] == endConfig.Item2)
+                            if (row[tableEndColVal - startColVal] == endConfig.Item2)
                                 break;
 
                             emptyRows = isEmptyRows ? emptyRows + 1 : 0;
@@ -538,6 +540,7 @@ namespace MyExcelLib.Func
                         book.Save();
                     }
                 }
+                ret = true;
 
 
             }
@@ -545,6 +548,7 @@ namespace MyExcelLib.Func
             {
                 ex.ToString();
             }
+            return ret;
         }
         static Uri FixUri(string brokenUri)
         {

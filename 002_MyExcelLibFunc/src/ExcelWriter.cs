@@ -25,21 +25,32 @@ namespace MyExcelLib.Func
             // The stream stays open until Dispose because Save writes back through it.
             // FileShare.ReadWrite lets the static readers open the file at the same time.
             this._fs = new FileStream(bookPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-            this._Book = new XLWorkbook(this._fs);
+            try
+            {
+                this._Book = new XLWorkbook(this._fs);
+            }
+            catch
+            {
+                // Not a workbook: the stream is closed before the exception goes on.
+                this._fs.Close();
+                throw;
+            }
         }
 
 
-        public void Write(string sheetName, string cellStr, string val)
+        public bool Write(string sheetName, string cellStr, string val)
         {
+            var ret = false;
 
             try
             {
-                // A missing sheet makes Worksheet throw. The catch swallows it, so the write is
-                // skipped silently.
+                // A missing sheet or a bad cell address throws. The catch swallows it, so the
+                // write is skipped and false is returned.
                 var toUse = this._Book?.Worksheet(sheetName);
                 if (toUse != null)
                 {
                     toUse.Cell(cellStr).Value = val;
+                    ret = true;
                 }
 
             }
@@ -48,7 +59,7 @@ namespace MyExcelLib.Func
                 var log = ex.Message;
             }
 
-
+            return ret;
 
         }
 
