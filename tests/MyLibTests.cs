@@ -71,6 +71,7 @@ namespace Tests
             Assert.Equal("a", MyString.GetFirstToFirstKey("a=b=c", "="));
             Assert.Equal("a=b", MyString.GetFirstToLastKey("a=b=c", "="));
             Assert.Equal("c", MyString.GetLastKeyToLast("a=b=c", "="));
+            Assert.Null(MyString.GetLastKeyToLast("abc", "="));
             Assert.Equal("ab", MyString.GetMiddleFromBegin("x[ab]y", "[", "]"));
 
             var rows = MyString.ParseString("a,\"b,c\"\r\nd,\"e\"\"f\"");
@@ -101,6 +102,9 @@ namespace Tests
             Assert.True(MyXml.SerializeToFile(new XmlData { Name = "file", Num = 3 }, path));
             Assert.True(MyXml.DeserializeFromFile(ref back, path));
             Assert.Equal(("file", 3), (back.Name, back.Num));
+            // A bare file name saves into the current folder.
+            Assert.True(MyXml.SerializeToFile(new XmlData { Name = "bare" }, "MyXmlBare.xml"));
+            File.Delete("MyXmlBare.xml");
 
             Assert.True(MyXml.DeserializeFromXmlStr(ref back, MyXml.Serialize(new XmlData { Name = "str" })));
             Assert.Equal("str", back.Name);

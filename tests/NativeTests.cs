@@ -17,6 +17,9 @@ namespace Tests
         [DllImport("libc.so.6")]
         private static extern int setenv(string name, string value, int overwrite);
 
+        [DllImport("libc.so.6")]
+        private static extern IntPtr dlopen(string file, int mode);
+
         [Fact]
         public void DllLoader_LoadsCallsAndFrees_MissingFunctionOrLibraryFails()
         {
@@ -25,6 +28,13 @@ namespace Tests
             Assert.Equal(1.0, libm.GetProcDelegate<CosDelegate>("cos")(0));
             Assert.Throws<InvalidOperationException>(() => libm.GetProcDelegate<CosDelegate>("no_such_function"));
             Assert.True(libm.Free());
+
+            // Free then Dispose lets the library go once: another loader's hold keeps it loaded (RTLD_NOLOAD | RTLD_LAZY).
+            var first = new MyDllLoaderClass("libBrokenLocale.so.1");
+            using var second = new MyDllLoaderClass("libBrokenLocale.so.1");
+            first.Free();
+            first.Dispose();
+            Assert.NotEqual(IntPtr.Zero, dlopen("libBrokenLocale.so.1", 4 | 1));
 
             var missing = new MyDllLoaderClass("/no/such/lib.so");
             Assert.Equal("GetLastError：126", missing.LastErr);

@@ -2,12 +2,14 @@
  * Stand-in for Windows' kernel32.dll on Linux, so that MyLib's native-DLL loading
  * (MyDllLoaderClass, MyWin32API.GetErrorMessage) runs here unchanged.
  * LoadLibrary, GetProcAddress and FreeLibrary go to dlopen, dlsym and dlclose. A failed load sets
- * the last error to 126 (Windows' "module not found") and keeps dlerror's text, which
- * FormatMessage gives back for that code; other codes get strerror's text.
+ * the last error to 126 (Windows' "module not found"), in errno too, where .NET on Linux looks for
+ * an import with SetLastError, and keeps dlerror's text, which FormatMessage gives back for that
+ * code; other codes get strerror's text. LocalFree frees FormatMessage's text.
  * tests/Tests.csproj builds it with gcc as libkernel32.dll.so, the file .NET on Linux looks for
  * when an import names "kernel32.dll".
  */
 #include <dlfcn.h>
+#include <errno.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -24,6 +26,7 @@ void *LoadLibrary(const char *path)
     {
         const char *err = dlerror();
         last_error = ERROR_MOD_NOT_FOUND;
+        errno = ERROR_MOD_NOT_FOUND;
         strncpy(load_error, err != NULL ? err : "", sizeof load_error - 1);
     }
     return module;
@@ -45,10 +48,16 @@ unsigned int GetLastError(void)
     return last_error;
 }
 
-/* Called with FORMAT_MESSAGE_ALLOCATE_BUFFER: buffer receives a malloc'd text that the runtime frees. */
+/* Called with FORMAT_MESSAGE_ALLOCATE_BUFFER: buffer receives a malloc'd text for LocalFree. */
 int FormatMessage(int flags, void *source, int messageId, int languageId, char **buffer, int size, void *arguments)
 {
     const char *text = (messageId == ERROR_MOD_NOT_FOUND && load_error[0] != '\0') ? load_error : strerror(messageId);
     *buffer = strdup(text);
     return (int)strlen(text);
+}
+
+void *LocalFree(void *memory)
+{
+    free(memory);
+    return NULL;
 }

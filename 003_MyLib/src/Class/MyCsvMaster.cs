@@ -159,15 +159,16 @@ namespace MyLib.Class
                 // その他の例外は無視してそのまま読み込む
             }
 
-            using (var fs = new FileStream(sourcePathForReader, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            // A temporary copy is deleted when this stream closes, on every return and exception.
+            using (var fs = new FileStream(sourcePathForReader, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete, 4096,
+                sourcePathForReader == tempCopyPath ? FileOptions.DeleteOnClose : FileOptions.None))
             using (var sr = new StreamReader(fs, enc, detectEncodingFromByteOrderMarks: true))
             {
                 // --- スキップ処理（CSVレコード単位） ---
                 for (int i = 0; i < skipLines; i++)
                 {
                     // Skipping counts records, so a quoted field spanning several lines counts as
-                    // one line. Running out of data returns false and any temporary copy is left
-                    // behind.
+                    // one line. Running out of data returns false.
                     if (ReadNextCsvRecord(sr) == null) return false;
                 }
 
@@ -223,8 +224,6 @@ namespace MyLib.Class
                     Rows.Add(row);
                 }
 
-                // The temporary copy is deleted only on this success path; early returns and
-                // exceptions leave it in the temp folder.
                 if (tempCopyPath != null)
                 {
                     try { File.Delete(tempCopyPath); } catch { }

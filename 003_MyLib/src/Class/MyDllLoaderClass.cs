@@ -6,7 +6,7 @@ namespace MyLib.Class
     ///<summary>DLL連携用クラス</summary>
     public class MyDllLoaderClass : IDisposable
     {
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         internal static extern IntPtr LoadLibrary(string lpFileName);
 
         [DllImport("kernel32.dll")]
@@ -28,13 +28,12 @@ namespace MyLib.Class
         ///<summary>コンストラクタ</summary>
         public MyDllLoaderClass(string lpFileName)
         {
-            // Unlike the MyWin32API import, this one sets no SetLastError, so GetLastError may
-            // return a code already overwritten by the runtime.
+            // SetLastError on the import keeps the load's own code for Marshal.GetLastWin32Error.
             moduleHandle = LoadLibrary(lpFileName);
 
             if (moduleHandle == IntPtr.Zero)
             {
-                uint errorCode = GetLastError();
+                uint errorCode = (uint)Marshal.GetLastWin32Error();
                 LastErr = $"GetLastError：{errorCode}";
             }
         }
@@ -44,13 +43,10 @@ namespace MyLib.Class
         {
             moduleHandle = LoadLibrary(lpFileName);
 
-            // Marshal.GetLastWin32Error is only reliable with SetLastError = true, which these
-            // imports do not set.
             int errorCode = Marshal.GetLastWin32Error();
             if (moduleHandle == IntPtr.Zero)
             {
-                // The message is fetched but not stored; LastErr is not updated on this path.
-                var str = MyLib.Func.MyWin32API.GetErrorMessage(errorCode);
+                LastErr = MyLib.Func.MyWin32API.GetErrorMessage(errorCode);
 
                 return false;
             }
@@ -62,9 +58,10 @@ namespace MyLib.Class
         ///<summary>DLL開放</summary>
         public bool Free()
         {
-            // Free does not clear the handle, so a later Dispose calls FreeLibrary on the same
-            // handle a second time.
-            return FreeLibrary(moduleHandle);
+            // The handle is cleared, so a later Dispose does not free it a second time.
+            var ret = FreeLibrary(moduleHandle);
+            moduleHandle = IntPtr.Zero;
+            return ret;
         }
 
 

@@ -46,11 +46,13 @@ namespace MyLib.Class
 
         void _Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // Elapsed runs on thread-pool threads; this plain bool lets overlapping ticks through
-            // in a race, so _ChangeAct can run concurrently.
-            if (doIng) return;
+            // Elapsed runs on thread-pool threads; the lock lets one tick at a time take the flag.
+            lock (_Timer)
+            {
+                if (doIng) return;
 
-            doIng = true;
+                doIng = true;
+            }
 
             //基準が無い場合実施しない
             if (_FirstLastWriteTime == null) { doIng = false; return; }

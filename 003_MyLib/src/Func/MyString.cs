@@ -43,9 +43,10 @@ namespace MyLib.Func
         ///<summary>最後のキー以降の文字列取得(キー・大文字小文字対象)</summary>
         public static string GetLastKeyToLast(string str, string key)
         {
-            // When the key is absent LastIndexOf gives -1, so idx becomes key.Length - 1 and the
-            // tail after that offset is returned rather than null.
-            var idx = str.LastIndexOf(key) + key.Length;
+            // Null when the key is absent.
+            var lastIdx = str.LastIndexOf(key);
+            if (lastIdx == -1) return null;
+            var idx = lastIdx + key.Length;
             var length = str.Length - idx;
 
             // Null when the key ends the string, e.g. "abc" with "c" gives length 0.

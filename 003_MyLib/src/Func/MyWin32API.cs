@@ -28,23 +28,27 @@ namespace MyLib.Func
         [DllImport("kernel32.dll")]
         private static extern int FormatMessage(int dwFlags, IntPtr lpSource,
                                                int dwMessageId, int dwLanguageId,
-                                               out string lpBuffer, int nSize,
+                                               out IntPtr lpBuffer, int nSize,
                                                IntPtr pArguments);
+
+        [DllImport("kernel32.dll")]
+        private static extern IntPtr LocalFree(IntPtr hMem);
 
         public static string GetErrorMessage(int errorCode)
         {
-            var strBuf = "";
-
             // Flags are FORMAT_MESSAGE_FROM_SYSTEM, IGNORE_INSERTS and ALLOCATE_BUFFER, so the
-            // system allocates the text buffer and insert placeholders are left as is.
+            // system allocates the text buffer, freed here by LocalFree, and insert placeholders
+            // are left as is.
             var Len = FormatMessage(
                 4096 | 512 | 256,
                 IntPtr.Zero, errorCode,
-                0, out strBuf, 0, IntPtr.Zero);
+                0, out var bufPtr, 0, IntPtr.Zero);
 
             // A return of 0 means no message exists for this code.
             if (Len == 0) return null;
 
+            var strBuf = Marshal.PtrToStringAnsi(bufPtr, Len);
+            LocalFree(bufPtr);
             return strBuf;
         }
     }

@@ -16,7 +16,7 @@ namespace MyLib.Func
             var di = Path.GetDirectoryName(strFilePath);
             // GetDirectoryName returns null for a root path and "" for a bare file name; in both
             // cases nothing is created.
-            if (!Directory.Exists(di) && di != null)
+            if (!string.IsNullOrEmpty(di) && !Directory.Exists(di))
             {
                 Directory.CreateDirectory(di);
             }
