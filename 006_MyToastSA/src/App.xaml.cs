@@ -13,6 +13,7 @@ namespace MyToastSA
             if (e.Args.Length < 3)
             {
                 Application.Current.Shutdown();
+                return;
             }
 
             //TypeStr=INFO, Title=Connection, Body=Run Server!, ShowTime=5
@@ -32,7 +33,10 @@ namespace MyToastSA
             }
 
             if (string.IsNullOrEmpty(Data.TypeStr))
+            {
                 Application.Current.Shutdown();
+                return;
+            }
 
             if (!string.IsNullOrEmpty(Data.ShowLog))
                 MessageBox.Show("TypeStr=" + Data.TypeStr + "\r\n" +

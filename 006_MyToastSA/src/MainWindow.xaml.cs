@@ -1,5 +1,6 @@
 using Notifications.Wpf.Core;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -35,8 +36,11 @@ namespace MyToastSA
                 return;
 
             string type = _MsgData.TypeStr.ToUpper();
-            // ShowTime is taken as seconds, so "5" gives a five-second expiration.
-            double showtime = double.Parse(_MsgData.ShowTimeStr);
+            // ShowTime is taken as seconds, so "5" gives a five-second expiration. It is read with a
+            // dot as in "2.5" whatever the culture; a missing or unreadable value gives MyToast's
+            // 2.0 seconds.
+            if (!double.TryParse(_MsgData.ShowTimeStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double showtime))
+                showtime = 2.0;
 
             // Matching is by substring on the upper-cased type, and the first match wins: "error"
             // selects ERR, "warning" selects WARN and "success" selects SUC.
