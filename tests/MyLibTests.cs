@@ -113,6 +113,7 @@ namespace Tests
             Assert.True(MyXml2.WriteObjToXML(new XmlData { Name = "dc", Num = 7 }, path2));
             Assert.True(MyXml2.ReadObjFromXML(ref back, path2));
             Assert.Equal(("dc", 7), (back.Name, back.Num));
+            Assert.False(MyXml2.WriteObjToXML(back, Path.Combine(dir, "none", "d3.xml"), true));
 
             var logged = new List<string>();
             MyLib_Logger.ExceptLogger = (ex, msg) => logged.Add(msg);

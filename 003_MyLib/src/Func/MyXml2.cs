@@ -10,12 +10,11 @@ namespace MyLib.Func
         /// <summary>xml保存</summary>
         public static bool WriteObjToXML<T>(T objClass, string strFilePath, bool overWrite = false)
         {
-            // Delete does not throw for a missing file, but it does throw for a missing directory,
-            // and that happens outside the try.
-            if (overWrite) System.IO.File.Delete(strFilePath);
-
             try
             {
+                // Delete does not throw for a missing file; a missing directory ends in the catch.
+                if (overWrite) System.IO.File.Delete(strFilePath);
+
                 // DataContractSerializer output is read only by ReadObjFromXML, not by the
                 // XmlSerializer-based MyXml.
                 var dcs = new DataContractSerializer(typeof(T));
