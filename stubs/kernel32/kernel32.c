@@ -2,8 +2,8 @@
  * Stand-in for Windows' kernel32.dll on Linux, so that MyLib's native-DLL loading
  * (MyDllLoaderClass, MyWin32API.GetErrorMessage) runs here unchanged.
  * LoadLibrary, GetProcAddress and FreeLibrary go to dlopen, dlsym and dlclose. A failed load sets
- * the last error to 126 (Windows' "module not found"), in errno too, where .NET on Linux looks for
- * an import with SetLastError, and keeps dlerror's text, which FormatMessage gives back for that
+ * errno, where .NET on Linux looks for the last error of an import with SetLastError, to 126
+ * (Windows' "module not found") and keeps dlerror's text, which FormatMessage gives back for that
  * code; other codes get strerror's text. LocalFree frees FormatMessage's text.
  * tests/Tests.csproj builds it with gcc as libkernel32.dll.so, the file .NET on Linux looks for
  * when an import names "kernel32.dll".
@@ -15,7 +15,6 @@
 
 #define ERROR_MOD_NOT_FOUND 126
 
-static __thread unsigned int last_error;
 static __thread char load_error[1024];
 
 /* The path comes as UTF-8: the import names no CharSet. */
@@ -25,7 +24,6 @@ void *LoadLibrary(const char *path)
     if (module == NULL)
     {
         const char *err = dlerror();
-        last_error = ERROR_MOD_NOT_FOUND;
         errno = ERROR_MOD_NOT_FOUND;
         strncpy(load_error, err != NULL ? err : "", sizeof load_error - 1);
     }
@@ -41,11 +39,6 @@ void *GetProcAddress(void *module, const char *name)
 int FreeLibrary(void *module)
 {
     return module != NULL && dlclose(module) == 0;
-}
-
-unsigned int GetLastError(void)
-{
-    return last_error;
 }
 
 /* Called with FORMAT_MESSAGE_ALLOCATE_BUFFER: buffer receives a malloc'd text for LocalFree. */
