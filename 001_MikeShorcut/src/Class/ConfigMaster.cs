@@ -26,22 +26,22 @@ namespace MikeShorcut.Class
             foreach (var data in dataList)
             {
                 ConfigData configData = new ConfigData();
-                configData.ProcessKey = San(data[0]).Trim();
-                configData.Memo = San(data[1]).Trim();
-                configData.KeyWord = San(data[2]).Trim();
+                configData.ProcessKey = Sanitize(data[0]).Trim();
+                configData.Memo = Sanitize(data[1]).Trim();
+                configData.KeyWord = Sanitize(data[2]).Trim();
                 
-                string rateStr = San(data[3]).Trim();
+                string rateStr = Sanitize(data[3]).Trim();
                 if (MyTypeJudge.IsDouble(rateStr))
                 {
                     configData.一致率 = double.Parse(rateStr);
-                    configData.Cmd = San(data[4]).Trim();
+                    configData.Cmd = Sanitize(data[4]).Trim();
                     // Tag and PosNo are optional, because rows may come back with fewer than 7
                     // cells.
                     if (6 <= data.Count)
                     {
-                        configData.Tag = San(data[5]).Trim();
+                        configData.Tag = Sanitize(data[5]).Trim();
                     }
-                    string posStr = 7 <= data.Count ? San(data[6]).Trim() : "";
+                    string posStr = 7 <= data.Count ? Sanitize(data[6]).Trim() : "";
                     if (MyTypeJudge.IsInt(posStr))
                     {
                         configData.PosNo = int.Parse(posStr);
@@ -79,19 +79,19 @@ namespace MikeShorcut.Class
                 configData.ProcessKey = fields[0].Trim();
                 configData.Memo = fields[1].Trim();
                 configData.KeyWord = fields[2].Trim();
-                string rateStr2 = fields[3].Trim();
-                if (MyTypeJudge.IsDouble(rateStr2))
+                string rateStr = fields[3].Trim();
+                if (MyTypeJudge.IsDouble(rateStr))
                 {
-                    configData.一致率 = double.Parse(rateStr2);
+                    configData.一致率 = double.Parse(rateStr);
                     configData.Cmd = fields[4].Trim();
                     if (6 <= fields.Count)
                     {
                         configData.Tag = fields[5].Trim();
                     }
-                    string posStr2 = 7 <= fields.Count ? fields[6].Trim() : "";
-                    if (MyTypeJudge.IsInt(posStr2))
+                    string posStr = 7 <= fields.Count ? fields[6].Trim() : "";
+                    if (MyTypeJudge.IsInt(posStr))
                     {
-                        configData.PosNo = int.Parse(posStr2);
+                        configData.PosNo = int.Parse(posStr);
                     }
                     if (!string.IsNullOrEmpty(configData.Cmd))
                     {
@@ -188,7 +188,7 @@ namespace MikeShorcut.Class
         }
 
         // ProcessKeyとKeyWordの組で1行を引く（シンボル名に依存しない安定キー）
-        private static string OKey(string processKey, string keyWord)
+        private static string OverrideKey(string processKey, string keyWord)
         {
             // A tab joins the two parts, so "a" + "b\tc" and "a\tb" + "c" give the same key.
             return processKey + "\t" + keyWord;
@@ -214,7 +214,7 @@ namespace MikeShorcut.Class
                     if (fields.Count < 3) { continue; }
                     if (MyTypeJudge.IsDouble(fields[2]))
                     {
-                        _rateOverrides[OKey(fields[0], fields[1])] = double.Parse(fields[2]);
+                        _rateOverrides[OverrideKey(fields[0], fields[1])] = double.Parse(fields[2]);
                     }
                 }
             }
@@ -227,7 +227,7 @@ namespace MikeShorcut.Class
             if (_rateOverrides.Count == 0) { return; }
             foreach (var data in _ConfigData)
             {
-                if (_rateOverrides.TryGetValue(OKey(data.ProcessKey, data.KeyWord), out double v))
+                if (_rateOverrides.TryGetValue(OverrideKey(data.ProcessKey, data.KeyWord), out double v))
                 {
                     data.一致率 = v;
                 }
@@ -260,11 +260,11 @@ namespace MikeShorcut.Class
             var target = _ConfigData.FirstOrDefault(x => x.ProcessKey == processKey && x.KeyWord == keyWord);
             double current = target != null
                 ? target.一致率
-                : (_rateOverrides.TryGetValue(OKey(processKey, keyWord), out double ex) ? ex : 0.5);
+                : (_rateOverrides.TryGetValue(OverrideKey(processKey, keyWord), out double ex) ? ex : 0.5);
             // For example, 0.9 + 0.2 gives 1.0, and 0.1 − 0.3 gives 0.0.
             double next = System.Math.Clamp(current + delta, 0.0, 1.0);
 
-            _rateOverrides[OKey(processKey, keyWord)] = next;
+            _rateOverrides[OverrideKey(processKey, keyWord)] = next;
             // Every loaded row with this pair is updated, not just the first.
             foreach (var data in _ConfigData)
             {
@@ -325,14 +325,14 @@ namespace MikeShorcut.Class
                 sb.Append(CacheHeaderPrefix).Append(srcXlsxPath).Append('\t').Append(stamp).Append("\r\n");
                 foreach (var data in _ConfigData)
                 {
-                    // San keeps tabs and newlines in cell text from breaking the TSV columns and
+                    // Sanitize keeps tabs and newlines in cell text from breaking the TSV columns and
                     // rows when it is read back.
-                    sb.Append(San(data.ProcessKey)).Append('\t')
-                      .Append(San(data.Memo)).Append('\t')
-                      .Append(San(data.KeyWord)).Append('\t')
+                    sb.Append(Sanitize(data.ProcessKey)).Append('\t')
+                      .Append(Sanitize(data.Memo)).Append('\t')
+                      .Append(Sanitize(data.KeyWord)).Append('\t')
                       .Append(data.一致率.ToString()).Append('\t')
-                      .Append(San(data.Cmd)).Append('\t')
-                      .Append(San(data.Tag)).Append('\t')
+                      .Append(Sanitize(data.Cmd)).Append('\t')
+                      .Append(Sanitize(data.Tag)).Append('\t')
                       .Append(data.PosNo.ToString())
                       .Append("\r\n");
                 }
@@ -345,7 +345,7 @@ namespace MikeShorcut.Class
         }
 
         // タブや改行はTSVの区切りを壊すので空白に置換
-        private static string San(string? s)
+        private static string Sanitize(string? s)
         {
             if (string.IsNullOrEmpty(s)) { return ""; }
             return s.Replace('\t', ' ').Replace('\r', ' ').Replace('\n', ' ');
