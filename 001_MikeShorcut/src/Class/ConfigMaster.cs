@@ -282,7 +282,7 @@ namespace MikeShorcut.Class
         // Excel設定ファイルのキャッシュを使って起動速度の改善を図る
         private static string GetCachePath()
         {
-            return System.IO.Path.Combine(ConstaData.ConfigDir, "config." + "cache" + ".tsv");
+            return System.IO.Path.Combine(ConstaData.ConfigDir, "config.cache.tsv");
         }
 
         /// <summary>
