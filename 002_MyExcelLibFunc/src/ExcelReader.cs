@@ -380,7 +380,6 @@ namespace MyExcelLib.Func
             (string, string) endConfig
             )
         {
-            var dataTable = new List<List<string>>();
             var _logCnt = 0;
             var ret = false;
             try
@@ -483,7 +482,6 @@ namespace MyExcelLib.Func
 
         public static bool AllUnLockCell(string path, string sheetName, string startStr, string endStr, (string, string) endConfig)
         {
-            var dataTable = new List<List<string>>();
             var ret = false;
             try
             {
