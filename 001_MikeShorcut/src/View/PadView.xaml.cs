@@ -195,7 +195,7 @@ namespace MikeShorcut.View
         private void SearchTB_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (_Datas == null) { return; }
-            string filter = SearchTB.Text.ToString();
+            string filter = SearchTB.Text;
             SetButton(filter);
         }
 
