@@ -224,11 +224,6 @@ namespace MyLib.Class
                     Rows.Add(row);
                 }
 
-                if (tempCopyPath != null)
-                {
-                    try { File.Delete(tempCopyPath); } catch { }
-                }
-
                 return true;
             }
         }
